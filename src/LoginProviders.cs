@@ -8,4 +8,6 @@ public static class LoginProviders
     private static readonly List<ILoginProvider> Registered = new();
 
     public static IReadOnlyList<ILoginProvider> All => Registered;
+
+    public static void Register(ILoginProvider provider) => Registered.Add(provider);
 }

@@ -49,10 +49,6 @@ public class LoginScreen : MonoBehaviour
     private void OnEnable()
     {
         SetStatus(string.Empty);
-        // Google Play and Apple start hidden on every enable, so ApplyRegistration can only keep
-        // them hidden; Facebook keeps whatever active state it already had.
-        if (googlePlayButton != null) googlePlayButton.gameObject.SetActive(false);
-        if (appleButton != null) appleButton.gameObject.SetActive(false);
         ApplyRegistration(googlePlayButton, "google_play");
         ApplyRegistration(appleButton, "apple");
         ApplyRegistration(facebookButton, "facebook");

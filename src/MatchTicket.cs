@@ -11,7 +11,7 @@ public class MatchAssignment
     public int    port;
     /// <summary>Proof of matchmaking; the server checks it before admitting.</summary>
     public string ticket;
-    /// <summary>1 or 2 — which arena half this client plays in.</summary>
+    /// <summary>0 or 1 — which arena half this client plays in.</summary>
     public int    team;
     /// <summary>0 or 1 — which of the team's two slots this client holds.</summary>
     public int    slot;

@@ -1,0 +1,9 @@
+using Mirror;
+
+/// <summary>
+/// The player's packed avatar loadout, synced to every client.
+/// </summary>
+public class PlayerAvatarSync : NetworkBehaviour
+{
+    [SyncVar] public int PackedLoadout = MatchChat.UnknownAvatar;
+}

@@ -20,6 +20,11 @@ namespace Mirror
             Transport.active = transport;
         }
 
+        private void OnDestroy()
+        {
+            if (singleton == this) singleton = null;
+        }
+
         public void StartServer()
         {
             if (NetworkServer.active) return;

@@ -47,6 +47,14 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>Unloads everything, as opening an empty scene does: networking stops, every object goes.</summary>
+        public static void Reset()
+        {
+            if (Mirror.NetworkManager.singleton != null) Mirror.NetworkManager.singleton.StopHost();
+            foreach (GameObject go in GameObject.Live.ToArray()) Object.Destroy(go);
+            Invokes.Clear();
+        }
+
         /// <summary>Runs frames until <paramref name="done"/> holds or the time is up.</summary>
         public static bool RunUntil(Func<bool> done, float seconds = 10f)
         {

@@ -18,6 +18,8 @@ public abstract class SceneTest
     {
         Engine.Reset();
         PlayerPrefs.DeleteAll();
+        NetworkServer.connections.Clear();
+        MirrorTicketAuthenticator.Authed.Clear();
         Engine.Frame();
     }
 

@@ -72,14 +72,15 @@ public abstract class SceneTest
             "statusText", Add<TMP_Text>("LoginStatus"));
     }
 
-    /// <summary>Clicks a button and runs frames until the login completes.</summary>
-    protected static bool Click(Button button)
+    /// <summary>Clicks a login button and runs frames until the login completes or fails.</summary>
+    protected static bool Click(LoginScreen login, string button)
     {
         bool done = false;
         Action complete = () => done = true;
         LoginScreen.OnAuthCompleted += complete;
-        button.onClick.Invoke();
-        Engine.RunUntil(() => done, 5);
+        Assert.True(Field<Button>(login, button).gameObject.activeSelf);
+        Field<Button>(login, button).onClick.Invoke();
+        Engine.RunUntil(() => done || Field<TMP_Text>(login, "statusText").text != string.Empty, 5);
         LoginScreen.OnAuthCompleted -= complete;
         return done;
     }

@@ -8,7 +8,9 @@ using Xunit;
 public class ChatTests : SceneTest
 {
     private readonly List<string> _heard = new List<string>();
-    private readonly MatchChat _chat = Add<MatchChat>("MatchOverlay");
+    private readonly MatchChat _chat;
+
+    public ChatTests() => _chat = Add<MatchChat>("MatchOverlay");
 
     private void Hear(string name, int team, int avatar, string message, bool teamOnly) =>
         _heard.Add($"{name}|{team}|{avatar}|{message}|{teamOnly}");

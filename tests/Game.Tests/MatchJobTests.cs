@@ -41,6 +41,7 @@ public class MatchJobTests : SceneTest
     public void QuitGoesHomeSoloWithoutNetworkingAndOtherwiseThroughTheService()
     {
         NetworkManager manager = Rig();
+        manager.GetComponent<MirrorTicketAuthenticator>().Ticket = Backend.Ticket("ada", 0);
         manager.StartServer();
         manager.StartClient();
         var quit = Add<MatchQuitButton>("QuitButton");

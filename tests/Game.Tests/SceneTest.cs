@@ -37,15 +37,7 @@ public abstract class SceneTest
         }
     }
 
-    /// <summary>A component on a new object, its serialized fields set before it wakes.</summary>
-    protected static T Add<T>(string name, params object[] fields) where T : Component, new()
-    {
-        var go = new GameObject(name, false);
-        T component = go.AddComponent<T>();
-        for (int i = 0; i < fields.Length; i += 2) Engine.Set(component, (string)fields[i], fields[i + 1]);
-        go.SetActive(true);
-        return component;
-    }
+    protected static T Add<T>(string name, params object[] fields) where T : Component, new() => Engine.Place<T>(name, true, fields);
 
     /// <summary>The network rig, its service pointed at the stand-in backend.</summary>
     protected static NetworkManager Rig()

@@ -52,7 +52,9 @@ namespace Mirror
                         if (c is NetworkBehaviour b) b.OnStopLocalPlayer();
                 UnityEngine.Object.Destroy(conn.identity.gameObject);
             }
-            if (conn == localConnection) localConnection = null;
+            if (conn != localConnection) return;
+            localConnection = null;
+            NetworkManager.singleton?.StopClient();
         }
     }
 

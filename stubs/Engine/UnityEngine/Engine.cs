@@ -16,6 +16,16 @@ namespace UnityEngine
         private static readonly List<(MonoBehaviour target, string method, float time)> Invokes = new List<(MonoBehaviour, string, float)>();
         private static readonly SynchronizationContext Context = new FrameContext();
 
+        /// <summary>A component on a new object, its serialized fields set before it wakes, as a scene file holds it.</summary>
+        public static T Place<T>(string name, bool active, params object[] fields) where T : Component, new()
+        {
+            var go = new GameObject(name, false);
+            T component = go.AddComponent<T>();
+            for (int i = 0; i < fields.Length; i += 2) Set(component, (string)fields[i], fields[i + 1]);
+            go.SetActive(active);
+            return component;
+        }
+
         /// <summary>Sets a serialized field, as a scene file does before Awake.</summary>
         public static void Set(object target, string field, object value)
         {

@@ -5,19 +5,20 @@ using System.Threading.Tasks;
 
 public class StandInLoginProvider : ILoginProvider
 {
-    private readonly string _account;
-
     public StandInLoginProvider(string providerKey, string account, bool isAvailable = true)
     {
         ProviderKey = providerKey;
-        _account = account;
+        Account = account;
         IsAvailable = isAvailable;
     }
 
     public string ProviderKey { get; }
 
+    /// <summary>The account the next sign-in is made as.</summary>
+    public string Account { get; set; }
+
     public bool IsAvailable { get; }
 
     public Task<SocialCredential> SignInAsync() =>
-        Task.FromResult(new SocialCredential { Provider = ProviderKey, Token = _account });
+        Task.FromResult(new SocialCredential { Provider = ProviderKey, Token = Account });
 }

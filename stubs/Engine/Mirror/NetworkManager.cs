@@ -67,9 +67,9 @@ namespace Mirror
         public void StopClient()
         {
             if (!NetworkClient.active) return;
+            NetworkClient.active = false;
             NetworkServer.localConnection?.Disconnect();
             if (authenticator != null) authenticator.OnStopClient();
-            NetworkClient.active = false;
             Console.WriteLine("[client] stopped");
         }
 

@@ -22,7 +22,7 @@ namespace UnityEngine
             var go = new GameObject(name, false);
             T component = go.AddComponent<T>();
             for (int i = 0; i < fields.Length; i += 2) Set(component, (string)fields[i], fields[i + 1]);
-            go.SetActive(active);
+            go.SetActive(active, false);
             return component;
         }
 

@@ -35,11 +35,14 @@ namespace UnityEngine
             return null;
         }
 
-        public void SetActive(bool value)
+        public void SetActive(bool value) => SetActive(value, true);
+
+        /// <summary>Unprinted when the scene itself sets the object up.</summary>
+        internal void SetActive(bool value, bool print)
         {
             if (activeSelf == value) return;
             activeSelf = value;
-            Console.WriteLine($"[{name}] {(value ? "shown" : "hidden")}");
+            if (print) Console.WriteLine($"[{name}] {(value ? "shown" : "hidden")}");
             foreach (Component c in Components.ToArray())
             {
                 if (value) Engine.Wake(c);

@@ -135,7 +135,7 @@ void Run(string[] words)
             input.text = rest;
             send.onClick.Invoke();
             // The client's call went out; Mirror runs the command on the server with its sender.
-            if (input.text == string.Empty) MatchChat.Instance.CmdSend(rest, teamOnly.isOn, NetworkServer.localConnection);
+            if (input.text != rest) MatchChat.Instance.CmdSend(rest, teamOnly.isOn, NetworkServer.localConnection);
             break;
         case "goal": MatchGoalArbiter.Instance.CmdReportGoal(NetworkServer.localConnection); break;
         case "quit": quit.Quit(); break;
@@ -176,5 +176,9 @@ while (true)
     string[] words = command.Split(' ', StringSplitOptions.RemoveEmptyEntries);
     if (words.Length == 0) continue;
     if (words[0] == "wait") waitUntil = DateTime.UtcNow.AddSeconds(double.Parse(words[1]));
-    else Run(words);
+    else
+    {
+        try { Run(words); }
+        catch (Exception e) { Console.WriteLine($"{words[0]}: {e.Message}"); }
+    }
 }

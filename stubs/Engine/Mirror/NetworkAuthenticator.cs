@@ -1,4 +1,4 @@
-// Stand-in for Mirror's NetworkAuthenticator: accept raises the authenticated events, reject
+// Stand-in for Mirror's NetworkAuthenticator: client accept raises OnClientAuthenticated, reject
 // closes the connection.
 using System;
 using UnityEngine;
@@ -8,21 +8,16 @@ namespace Mirror
 {
     public abstract class NetworkAuthenticator : MonoBehaviour
     {
-        public UnityEvent<NetworkConnectionToClient> OnServerAuthenticated = new UnityEvent<NetworkConnectionToClient>();
         public UnityEvent OnClientAuthenticated = new UnityEvent();
 
         public virtual void OnStartServer() { }
         public virtual void OnStopServer() { }
         public virtual void OnStartClient() { }
         public virtual void OnStopClient() { }
-        public virtual void OnServerAuthenticate(NetworkConnectionToClient conn) { }
         public virtual void OnClientAuthenticate() { }
 
-        protected void ServerAccept(NetworkConnectionToClient conn)
-        {
+        protected void ServerAccept(NetworkConnectionToClient conn) =>
             Console.WriteLine($"[server] connection {conn.connectionId} admitted");
-            OnServerAuthenticated.Invoke(conn);
-        }
 
         protected void ServerReject(NetworkConnectionToClient conn)
         {

@@ -56,12 +56,8 @@ namespace Mirror
                 return;
             }
             Console.WriteLine($"[client] connected to {networkAddress}:{port}");
-            NetworkConnectionToClient conn = NetworkServer.ConnectLocal();
-            if (authenticator != null)
-            {
-                authenticator.OnServerAuthenticate(conn);
-                authenticator.OnClientAuthenticate();
-            }
+            NetworkServer.ConnectLocal();
+            if (authenticator != null) authenticator.OnClientAuthenticate();
         }
 
         public void StopClient()

@@ -80,6 +80,7 @@ namespace VelvoDor.Customization {
             => SetActive(false);
 
         public void SetActive(bool value) {
+            bool wasActive = active;
             active = value;
 
             if (customizerCamera != null)
@@ -107,7 +108,7 @@ namespace VelvoDor.Customization {
                 if (playerAnimator != null && !string.IsNullOrEmpty(idleStateName))
                     playerAnimator.Play(idleStateName);
             }
-            else if (player != null) {
+            else if (wasActive && player != null) {
                 // This undoes every Spin made while customizing.
                 player.rotation = enterRotation;
             }

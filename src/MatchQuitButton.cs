@@ -18,15 +18,15 @@ public class MatchQuitButton : MonoBehaviour
             SceneManager.LoadScene(homeSceneName);
             return;
         }
-        NetworkManager rigged = NetworkManager.singleton;
-        if (rigged != null)
+        NetworkManager manager = NetworkManager.singleton;
+        if (manager != null)
         {
-            MatchmakingService mins = rigged.GetComponent<MatchmakingService>();
-            if (mins != null)
+            MatchmakingService service = manager.GetComponent<MatchmakingService>();
+            if (service != null)
             {
                 // The service handles the shutdown and the scene change, so nothing more happens
                 // here.
-                mins.QuitToHome();
+                service.QuitToHome();
                 return;
             }
             else
@@ -38,11 +38,11 @@ public class MatchQuitButton : MonoBehaviour
                 bool serverOnly = NetworkServer.active;
 
                 if (hosting)
-                    rigged.StopHost();
+                    manager.StopHost();
                 else if (connected)
-                    rigged.StopClient();
+                    manager.StopClient();
                 else if (serverOnly)
-                    rigged.StopServer();
+                    manager.StopServer();
             }
         }
 

@@ -1,9 +1,11 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using Mirror;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using VelvoDor.Customization;
 
 /// <summary>
 /// Match chat panel: a transcript of <see cref="MatchChat"/> messages plus an
@@ -132,8 +134,7 @@ public class MatchChatUI : MonoBehaviour
         int skin = -1;
         if (packedAvatar != -1)
         {
-            global::VelvoDor.Customization.AvatarLoadout avatar =
-                global::VelvoDor.Customization.AvatarLoadout.Unpack(packedAvatar);
+            AvatarLoadout avatar = AvatarLoadout.Unpack(packedAvatar);
             // headSkin is the first variant, and stays -1 when the unpacked loadout has no
             // variants.
             if (avatar.variants != null && avatar.variants.Length > 0) headSkin = avatar.variants[0];
@@ -192,7 +193,7 @@ public class MatchChatUI : MonoBehaviour
         StartCoroutine(ScrollNextFrame());
     }
 
-    private System.Collections.IEnumerator ScrollNextFrame()
+    private IEnumerator ScrollNextFrame()
     {
         // Layout must rebuild the text's height first, or the jump lands short.
         yield return null;

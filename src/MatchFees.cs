@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Threading.Tasks;
 using UnityEngine;
 
@@ -14,7 +15,7 @@ using UnityEngine;
 /// </summary>
 public static class MatchFees
 {
-    private static System.Collections.Generic.Dictionary<string, long> _fees;
+    private static Dictionary<string, long> _fees;
     private static Task _inFlight;
 
     /// <summary>Raised once the table has arrived, so buttons showing a cost can redraw.</summary>
@@ -45,7 +46,7 @@ public static class MatchFees
         {
             if (!LaravelSession.IsLoggedIn || !LaravelApi.IsConfigured) return;
             var response = await LaravelApi.GetAsync<MatchFeesDto>("/match/fees");
-            _fees = response?.Fees ?? new System.Collections.Generic.Dictionary<string, long>();
+            _fees = response?.Fees ?? new Dictionary<string, long>();
             Loaded?.Invoke();
         }
         catch (Exception e)

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
@@ -54,13 +55,13 @@ public class RosterPlayer
 public class MatchRoster
 {
     public string               mode;
-    public System.Collections.Generic.List<RosterPlayer> players = new System.Collections.Generic.List<RosterPlayer>();
+    public List<RosterPlayer> players = new List<RosterPlayer>();
 
     public int Count => players?.Count ?? 0;
 
-    public System.Collections.Generic.List<RosterPlayer> Team(int team)
+    public List<RosterPlayer> Team(int team)
     {
-        var result = new System.Collections.Generic.List<RosterPlayer>();
+        var result = new List<RosterPlayer>();
         if (players == null) return result;
         foreach (var p in players) if (p.team == team) result.Add(p);
         result.Sort((a, b) => a.slot.CompareTo(b.slot));

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Threading.Tasks;
 using Mirror;
 using TMPro;
@@ -123,7 +124,7 @@ public class MatchmakingScreen : MonoBehaviour
         FillTeam(playersTeamB, roster.Team(1));
     }
 
-    private void FillTeam(MatchmakingPlayerScreenReferences[] slots, System.Collections.Generic.List<RosterPlayer> players)
+    private void FillTeam(MatchmakingPlayerScreenReferences[] slots, List<RosterPlayer> players)
     {
         if (slots == null) return;
         for (int i = 0; i < slots.Length; i++)

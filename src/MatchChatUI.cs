@@ -51,8 +51,8 @@ public class MatchChatUI : MonoBehaviour
 
     private void Awake()
     {
-        // Caps typed input at 200 characters.
-        if (input != null) input.characterLimit = 200;
+        // Caps typed input at the length the server keeps.
+        if (input != null) input.characterLimit = MatchChat.MaxLength;
     }
 
     private void OnEnable()
@@ -130,17 +130,17 @@ public class MatchChatUI : MonoBehaviour
 
         // Head variant and skin index for avatar-aware subscribers; packed -1
         // leaves both at -1.
-        int headSkin = -1;
+        int headVariant = -1;
         int skin = -1;
-        if (packedAvatar != -1)
+        if (packedAvatar != MatchChat.UnknownAvatar)
         {
             AvatarLoadout avatar = AvatarLoadout.Unpack(packedAvatar);
-            // headSkin is the first variant, and stays -1 when the unpacked loadout has no
+            // headVariant is the first variant, and stays -1 when the unpacked loadout has no
             // variants.
-            if (avatar.variants != null && avatar.variants.Length > 0) headSkin = avatar.variants[0];
+            if (avatar.variants != null && avatar.variants.Length > 0) headVariant = avatar.variants[0];
             skin = avatar.skin;
         }
-        MessageWithAvatar?.Invoke(senderName, team, headSkin, skin, message, teamOnly);
+        MessageWithAvatar?.Invoke(senderName, team, headVariant, skin, message, teamOnly);
 
         // Trims from the front so only the newest maxLines lines stay; e.g. 61 lines with maxLines
         // 60 drops the oldest one.
